@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Plugin.App.Interfaces
+{
+    public interface IDeviceService
+    {
+        IReadOnlyList<string> GetAccessComPorts();
+
+        bool IsPortAvailable(string portName, int baudRate);
+    }
+}

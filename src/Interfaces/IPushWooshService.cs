@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Plugin.App.Interfaces
+{
+    public interface IPushWooshService
+    {
+        Task SendPush(string phone, string title, string message);
+    }
+}

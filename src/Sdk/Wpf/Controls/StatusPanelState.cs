@@ -1,0 +1,9 @@
+namespace Plugin.Sdk.Wpf.Controls
+{
+    public enum StatusPanelState
+    {
+        NotVerified,
+        Ok,
+        Fail
+    }
+}

@@ -1,0 +1,10 @@
+namespace Plugin.App.Wpf.Views
+{
+    public partial class ServeStickerConfiguratorView
+    {
+        public ServeStickerConfiguratorView()
+        {
+            InitializeComponent();
+        }
+    }
+}
