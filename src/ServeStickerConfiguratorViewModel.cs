@@ -264,21 +264,19 @@ namespace Plugin.App.Wpf.ViewModels
         #region Methods
 
         /// <summary>
-        /// The push send is queued on the current dispatcher. The result reflects only whether
-        /// queuing succeeded.
+        /// The push send is queued on the current dispatcher. The result reflects whether a phone
+        /// number is given and whether queuing succeeded.
         /// </summary>
         private bool SendMessage(string phoneNumber)
         {
             try
             {
+                if (string.IsNullOrWhiteSpace(phoneNumber))
+                {
+                    throw new NullReferenceException("Не указан номер телефона для теста");
+                }
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
                 {
-                    if (string.IsNullOrWhiteSpace(phoneNumber))
-                    {
-                        // This runs inside the queued delegate, so the missing-number error
-                        // surfaces there, not in the catch below.
-                        throw new NullReferenceException("Не указан номер телефона для теста");
-                    }
                     await _pushWooshService.SendPush(phoneNumber, "Plugin servesticker",
                         "It is testing message");
                 });
