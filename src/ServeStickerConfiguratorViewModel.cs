@@ -241,15 +241,16 @@ namespace Plugin.App.Wpf.ViewModels
         #endregion
 
         #region Commands
+        private ReactiveCommand<Unit, Unit> _closeCommand;
         public ReactiveCommand<Unit, Unit> LoadConfigCommand { get; }
         public ReactiveCommand<Unit, Unit> SaveConfigCommand { get; }
 
         /// <summary>
-        /// Each read of this property creates a new command. It disposes the subscriptions before
-        /// it closes the view.
+        /// The command is made on the first read and kept, so the view binds the instance whose
+        /// errors are logged. It disposes the subscriptions before it closes the view.
         /// </summary>
         public ReactiveCommand<Unit, Unit> CloseCommand =>
-            ReactiveCommand.Create(() =>
+            _closeCommand ??= ReactiveCommand.Create(() =>
             {
                 _disposables?.Dispose();
                 (HostScreen as AppRouterScreen)?.View.Close();
@@ -264,8 +265,8 @@ namespace Plugin.App.Wpf.ViewModels
         #region Methods
 
         /// <summary>
-        /// The push send is queued on the current dispatcher. The result reflects whether a phone
-        /// number is given and whether queuing succeeded.
+        /// The push is sent off the view's thread and waited for, so the result reflects whether a
+        /// phone number is given and whether the push was sent.
         /// </summary>
         private bool SendMessage(string phoneNumber)
         {
@@ -275,11 +276,8 @@ namespace Plugin.App.Wpf.ViewModels
                 {
                     throw new NullReferenceException("Не указан номер телефона для теста");
                 }
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
-                {
-                    await _pushWooshService.SendPush(phoneNumber, "Plugin servesticker",
-                        "It is testing message");
-                });
+                Task.Run(() => _pushWooshService.SendPush(phoneNumber, "Plugin servesticker",
+                    "It is testing message")).GetAwaiter().GetResult();
                 return true;
             }
             catch (Exception e)
