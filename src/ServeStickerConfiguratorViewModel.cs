@@ -127,7 +127,7 @@ namespace Plugin.App.Wpf.ViewModels
             CheckScannerCommand = ReactiveCommand.CreateFromObservable(CheckScanner).DisposeWith(_disposables);
             CheckPrinterCommand = ReactiveCommand.CreateFromObservable(CheckPrinter).DisposeWith(_disposables);
             SendTestMessageCommand = ReactiveCommand.CreateFromObservable(SendTestMessage).DisposeWith(_disposables);
-            ProductGroupChangedCommand = ReactiveCommand.CreateFromObservable<ProductGroupCheckboxModel, Unit>(ProductGroupChangedHandle).DisposeWith(_disposables); ;
+            ProductGroupChangedCommand = ReactiveCommand.CreateFromObservable<ProductGroupCheckboxModel, Unit>(ProductGroupChangedHandle).DisposeWith(_disposables);
             CloseCommand.ThrownExceptions.Subscribe(ErrorLog).DisposeWith(_disposables);
             LoadConfigCommand.ThrownExceptions.Subscribe(ErrorLog).DisposeWith(_disposables);
             SaveConfigCommand.ThrownExceptions.Subscribe(ErrorLog).DisposeWith(_disposables);
@@ -539,7 +539,7 @@ namespace Plugin.App.Wpf.ViewModels
                     .Select(g => FilterWithSelection(g, searchStr))
                     .Where(x => x != null).ToList();
                 
-                list.AddRange(filtered!);
+                list.AddRange(filtered);
             });
         }
 
