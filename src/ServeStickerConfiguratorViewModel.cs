@@ -161,7 +161,7 @@ namespace Plugin.App.Wpf.ViewModels
             _logger.WithoutSentry().Error(ex, "Executing command is failed.");
         }
 
-        private bool CanSaveConfig(StatusPanelState t1, StatusPanelState t2, StatusPanelState t3)
+        private bool CanSaveConfig(StatusPanelState printerState, StatusPanelState scannerState, StatusPanelState sendState)
         {
             return true;
         }
@@ -307,17 +307,17 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                var testOrder = new Document()
+                var testDocument = new Document()
                 {
                     Markup = new System.Xml.Linq.XElement("doc",
                         new System.Xml.Linq.XAttribute("font", "f1"),
                         new System.Xml.Linq.XAttribute("align", "left"))
                 };
-                testOrder.Markup.Add(new System.Xml.Linq.XElement("np"));
-                testOrder.Markup.Add(new System.Xml.Linq.XElement("split", "Plugin servesticker,\r\nплагин для работы с этикетками"));
+                testDocument.Markup.Add(new System.Xml.Linq.XElement("np"));
+                testDocument.Markup.Add(new System.Xml.Linq.XElement("split", "Plugin servesticker,\r\nплагин для работы с этикетками"));
                 // null is passed as the first argument. The service decides which printer that
                 // means.
-                _stickPrinterService.Print(null, testOrder);
+                _stickPrinterService.Print(null, testDocument);
                 return true;
 
             }
@@ -639,13 +639,13 @@ namespace Plugin.App.Wpf.ViewModels
         /// <summary>
         /// A null collection is ignored, so leaves need no check by the caller.
         /// </summary>
-        void GetSelectedAllowedProductGroups(ObservableCollection<ProductGroupCheckboxModel> group,
+        void GetSelectedAllowedProductGroups(ObservableCollection<ProductGroupCheckboxModel> groups,
             ref List<Guid> allowedCategories)
         {
-            if (group == null)
+            if (groups == null)
                 return;
 
-            foreach (var item in group)
+            foreach (var item in groups)
             {
                 if (item.Selected)
                     allowedCategories.Add(item.Id);
